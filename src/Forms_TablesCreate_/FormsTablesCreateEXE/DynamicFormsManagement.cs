@@ -19,6 +19,8 @@ namespace FormsTablesCreateEXE
             {
                 string json = "";                
                 string tableconstr = $"DefaultEndpointsProtocol=https;AccountName=" + mimsappformsstorage + @";AccountKey=" + accountkey + "";
+                if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("AZURE_TABLE_ENDPOINT")))
+                    tableconstr += ";TableEndpoint=" + Environment.GetEnvironmentVariable("AZURE_TABLE_ENDPOINT");
                 CloudStorageAccount storageAccount = CloudStorageAccount.Parse(tableconstr);
                 CloudTableClient tableClient = storageAccount.CreateCloudTableClient();
                 CloudTable table = tableClient.GetTableReference("forms");
