@@ -13,12 +13,12 @@ namespace FormsTablesCreateEXE
    public class DynamicFormsManagement
     {
 
-        public void AzureStorage(string ToolPath,string accountkey, string mimsappformsstorage)
+        public void AzureStorage(string ToolPath,string accountkey, string accountname)
         {
             if (accountkey != "")
             {
                 string json = "";                
-                string tableconstr = $"DefaultEndpointsProtocol=https;AccountName=" + mimsappformsstorage + @";AccountKey=" + accountkey + "";
+                string tableconstr = $"DefaultEndpointsProtocol=https;AccountName=" + accountname + @";AccountKey=" + accountkey + "";
                 if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("AZURE_TABLE_ENDPOINT")))
                     tableconstr += ";TableEndpoint=" + Environment.GetEnvironmentVariable("AZURE_TABLE_ENDPOINT");
                 CloudStorageAccount storageAccount = CloudStorageAccount.Parse(tableconstr);
