@@ -18,7 +18,7 @@ namespace FormsTablesCreateEXE
             if (accountkey != "")
             {
                 string json = "";                
-                string tableconstr = $"DefaultEndpointsProtocol=https;AccountName=" + accountname + @";AccountKey=" + accountkey + "";
+                string tableconstr = "DefaultEndpointsProtocol=https;AccountName=" + accountname + ";AccountKey=" + accountkey;
                 if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("AZURE_TABLE_ENDPOINT")))
                     tableconstr += ";TableEndpoint=" + Environment.GetEnvironmentVariable("AZURE_TABLE_ENDPOINT");
                 CloudStorageAccount storageAccount = CloudStorageAccount.Parse(tableconstr);
