@@ -85,9 +85,9 @@ namespace FormsTablesCreateEXE
                 {
                     
 
-                    var resultSegment3 = table1.ExecuteQuerySegmented(new TableQuery(), token1);
-                    token1 = resultSegment3.ContinuationToken;
-                    result1.AddRange(resultSegment3.Results);
+                    var resultSegment = table1.ExecuteQuerySegmented(new TableQuery(), token1);
+                    token1 = resultSegment.ContinuationToken;
+                    result1.AddRange(resultSegment.Results);
 
 
                 } while (token1 != null);
