@@ -8,7 +8,7 @@ namespace FormsTablesCreateEXE
         static void Main(string[] args)
         {
             DynamicFormsManagement dfm = new DynamicFormsManagement();
-            string toolPath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location).ToString();
+            string toolPath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
             toolPath = toolPath.Replace("\\Debug", "");
 
             Console.WriteLine("Please enter the storage Key : ");
