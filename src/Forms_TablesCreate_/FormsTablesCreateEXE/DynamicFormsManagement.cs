@@ -110,11 +110,11 @@ namespace FormsTablesCreateEXE
                 dictionary.Add("Operation", new EntityProperty(t.Operation));
                 dictionary.Add("FileName", new EntityProperty(t.FileName));
                 dictionary.Add("ParameterMappingReference", new EntityProperty(t.ParameterMappingReference));
-                dictionary.Add("HasBarcode", new EntityProperty(Convert.ToBoolean(t.HasBarcode)));
-                dictionary.Add("Timestamp", new EntityProperty(Convert.ToDateTime(t.Timestamp)));
-                dictionary.Add("ActivationDate", new EntityProperty(Convert.ToDateTime(t.ActivationDate)));
-                dictionary.Add("ExpirationDate", new EntityProperty(Convert.ToDateTime(t.ExpirationDate)));
-                dictionary.Add("EditionDate", new EntityProperty(Convert.ToDateTime(t.EditionDate)));
+                dictionary.Add("HasBarcode", new EntityProperty(t.HasBarcode));
+                dictionary.Add("Timestamp", new EntityProperty(t.Timestamp));
+                dictionary.Add("ActivationDate", new EntityProperty(t.ActivationDate));
+                dictionary.Add("ExpirationDate", new EntityProperty(t.ExpirationDate));
+                dictionary.Add("EditionDate", new EntityProperty(t.EditionDate));
                 row.Properties = dictionary;
 
 
@@ -167,11 +167,11 @@ namespace FormsTablesCreateEXE
                 IDictionary<string, EntityProperty> dictionary = new Dictionary<string, EntityProperty>();
                 dictionary.Add("FileName", new EntityProperty(t.FileName));
                 dictionary.Add("ParameterMappingReference", new EntityProperty(t.ParameterMappingReference));
-                dictionary.Add("HasBarcode", new EntityProperty(Convert.ToBoolean(t.HasBarcode)));
-                dictionary.Add("Timestamp", new EntityProperty(Convert.ToDateTime(t.Timestamp)));
-                dictionary.Add("ActivationDate", new EntityProperty(Convert.ToDateTime(t.ActivationDate)));
-                dictionary.Add("ExpirationDate", new EntityProperty(Convert.ToDateTime(t.ExpirationDate)));
-                dictionary.Add("EditionDate", new EntityProperty(Convert.ToDateTime(t.EditionDate)));
+                dictionary.Add("HasBarcode", new EntityProperty(t.HasBarcode));
+                dictionary.Add("Timestamp", new EntityProperty(t.Timestamp));
+                dictionary.Add("ActivationDate", new EntityProperty(t.ActivationDate));
+                dictionary.Add("ExpirationDate", new EntityProperty(t.ExpirationDate));
+                dictionary.Add("EditionDate", new EntityProperty(t.EditionDate));
                 row.Properties = dictionary;
 
 
