@@ -197,7 +197,7 @@ namespace FormsTablesCreateEXE
         //to load the json file into c# object
         public RootObject LoadJson(string path)
         {
-            RootObject tableObject = new RootObject();
+            RootObject tableObject;
             using (StreamReader r = new StreamReader(path))
             {
                 string json = r.ReadToEnd();
